@@ -1,4 +1,3 @@
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MailKit.Net.Smtp;
@@ -2001,7 +2000,7 @@ namespace PersonalMailer
 
         private void AddPDF_Click(object sender, RoutedEventArgs e)
         {
-			pdf dlg = new pdf();
+			PdfTemplateWindow dlg = new PdfTemplateWindow();
 			dlg.myContextMenu.Items.Clear();
 			foreach (DataColumn c in Tabelle.Columns)
 			{
