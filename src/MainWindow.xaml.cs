@@ -2000,7 +2000,7 @@ namespace PersonalMailer
 
         private void AddPDF_Click(object sender, RoutedEventArgs e)
         {
-			PdfTemplateWindow dlg = new PdfTemplateWindow();
+			PdfTemplateWindow dlg = new PdfTemplateWindow(MyLocalAppData);
 			dlg.myContextMenu.Items.Clear();
 			foreach (DataColumn c in Tabelle.Columns)
 			{

@@ -33,10 +33,15 @@ namespace PersonalMailer
         /// </summary>
         public string PDFName = "";
         bool LANG_DE = true;
+        /// <summary>
+        /// MainWindow's folder: the template written here is the one that sending reads.
+        /// </summary>
+        string MyLocalAppData;
 
-        public PdfTemplateWindow()
+        public PdfTemplateWindow(string MyLocalAppData)
         {
             this.InitializeComponent();
+            this.MyLocalAppData = MyLocalAppData;
             // Read once at construction. Any culture other than German switches all dialogs and
             // filters to English.
             if (Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName != "de")
@@ -152,7 +157,7 @@ namespace PersonalMailer
 
             // The template is written before DialogResult is set, because setting DialogResult
             // closes the window.
-            this.richTextBoxAdv.Save(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CyvaTec\\PersonalMailer\\PDF_Template.docx");
+            this.richTextBoxAdv.Save(this.MyLocalAppData + "\\PDF_Template.docx");
             // Setting DialogResult closes the window. This only works when the window was opened
             // with ShowDialog.
             this.DialogResult = true;
@@ -162,19 +167,19 @@ namespace PersonalMailer
         {
             // Preview writes the same template file that Save uses, so previewing also replaces
             // the stored template.
-            this.richTextBoxAdv.Save(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CyvaTec\\PersonalMailer\\PDF_Template.docx");
-            WordDocument doc = new WordDocument(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CyvaTec\\PersonalMailer\\PDF_Template.docx");
+            this.richTextBoxAdv.Save(this.MyLocalAppData + "\\PDF_Template.docx");
+            WordDocument doc = new WordDocument(this.MyLocalAppData + "\\PDF_Template.docx");
             // Lets DocIO render charts as images during conversion.
             doc.ChartToImageConverter = new ChartToImageConverter();
             DocToPDFConverter converter = new DocToPDFConverter();
             PdfDocument pdfDocument = converter.ConvertToPDF(doc);
-            pdfDocument.Save(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CyvaTec\\PersonalMailer\\Vorschau.pdf");
+            pdfDocument.Save(this.MyLocalAppData + "\\Vorschau.pdf");
             // Both documents are closed before the viewer is started, so the files are no longer
             // held open here.
             pdfDocument.Close(true);
             doc.Close();
             // Passing a file path opens the PDF in the default viewer registered for .pdf.
-            System.Diagnostics.Process.Start(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CyvaTec\\PersonalMailer\\Vorschau.pdf");
+            System.Diagnostics.Process.Start(this.MyLocalAppData + "\\Vorschau.pdf");
         }
 
         /// <summary>
