@@ -1604,6 +1604,11 @@ namespace PersonalMailer
 					{
 						Projekt d = ser.Deserialize(reader) as Projekt;
 						TB_Betreff.Text = d.Betreff;
+						last_db = d.Datenbank;
+						last_db_type = d.DatenbankTyp;
+						last_table = d.Tabelle;
+						last_table_index = d.TabelleIndex;
+						last_doc = d.EmailText;
 						if (d.EmailText != "" && File.Exists(d.EmailText))
 						{
 							richTextBoxAdv.Load(d.EmailText);
@@ -1733,6 +1738,7 @@ namespace PersonalMailer
 				d.DatenbankTyp = last_db_type;
 				d.EmailFeld = CB_Empfaenger.Text;
 				d.EmailHTML = HTML;
+				d.EmailText = last_doc;
 				d.Tabelle = last_table;
 				d.TabelleIndex = last_table_index;
 				using (StreamWriter writer = new StreamWriter(saveFileDialog.FileName))
