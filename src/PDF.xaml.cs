@@ -15,6 +15,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Threading;
 using DropDownButton = Syncfusion.Windows.Tools.Controls.DropDownButton;
@@ -361,6 +362,45 @@ namespace PersonalMailer
         /// </summary>
         private void InitListOptions()
         {
+            ListViewModel viewModel = new ListViewModel(this.richTextBoxAdv);
+            // The same list names as in MainWindow. Each button is checked while the selection has its list, and
+            // checking it applies that list.
+            var listOptions = new Dictionary<ToggleButton, string>
+            {
+                { this.noBulletButton, "NoList" },
+                { this.arrowBulletButton, "_Bullet_Arrow" },
+                { this.dotBulletButton, "_Bullet_Dot" },
+                { this.flowerBulletButton, "_Bullet_Flower" },
+                { this.circleBulletButton, "_Bullet_Circle" },
+                { this.squareBulletButton, "_Bullet_Square" },
+                { this.tickBulletButton, "_Bullet_Tick" },
+                { this.noNumberingButton, "NoList" },
+                { this.numberDotNumberingButton, "_Numbering_Number_Dot" },
+                { this.numberBraceNumberingButton, "_Numbering_Number_Brace" },
+                { this.lowLetterDotNumberingButton, "_Numbering_LowLetter_Dot" },
+                { this.lowLetterBraceNumberingButton, "_Numbering_LowLetter_Brace" },
+                { this.upLetterNumberingButton, "_Numbering_UpLetter" },
+                { this.upRomanNumberingButton, "_Numbering_UpRoman" },
+                { this.lowRomanNumberingButton, "_Numbering_LowRoman" },
+                { this.noListButton, "NoList" },
+                { this.bulletedListButton, "_List_Bullet" },
+                { this.normalListButton, "_List_Normal" },
+                { this.multilevelListButton, "_List_Multilevel" }
+            };
+            foreach (KeyValuePair<ToggleButton, string> option in listOptions)
+            {
+                option.Key.SetBinding(ToggleButton.IsCheckedProperty, new Binding("ListName")
+                {
+                    Source = viewModel,
+                    Converter = new ListToggleConverter(),
+                    ConverterParameter = option.Value
+                });
+                option.Key.Click += new RoutedEventHandler(DropDownItem_Click);
+            }
+            this.bulletedListSplitButton.DataContext = viewModel;
+            this.bulletedListSplitButton.Click += new RoutedEventHandler(BulletedListSplitButton_Click);
+            this.numberedListSplitButton.DataContext = viewModel;
+            this.numberedListSplitButton.Click += new RoutedEventHandler(NumberedListSplitButton_Click);
         }
 
         /// <summary>
