@@ -151,9 +151,10 @@ namespace PersonalMailer
             }
             this.PDFName = fileName;
             // Keeps only ASCII letters, digits, space, ü ö ä ß (case-insensitive), parentheses,
-            // underscore and hyphen. Everything else, including dots and path separators, is
-            // removed. Example: "Brief: Müller/2.pdf" becomes "Brief Müller2pdf".
-            Regex rgx = new Regex("(?:[^a-z0-9 üöäß()_-])", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
+            // square brackets (for the [text fields] that sending replaces), underscore and hyphen.
+            // Everything else, including dots and path separators, is removed. Example:
+            // "Brief: [Name]/2.pdf" becomes "Brief [Name]2pdf".
+            Regex rgx = new Regex("(?:[^a-z0-9 üöäß()\\[\\]_-])", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             this.PDFName = rgx.Replace(this.PDFName, string.Empty);
 
             // The template is written before DialogResult is set, because setting DialogResult
