@@ -1703,8 +1703,8 @@ namespace PersonalMailer
 						CB_Empfaenger.Items.Clear();
 						CB_Empfaenger.ItemsSource = liste;
 						CB_Empfaenger.SelectedIndex = SpaltenIndex;
-						if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + d.Datenbank + "  -  Tabelle: " + d.Tabelle + "  -  " + (((DataView)myDataGrid.ItemsSource).Count - 1).ToString() + " Datensätze";
-						else Label_Datenbank.Content = "Database: " + d.Datenbank + "  -  Table: " + d.Tabelle + "  -  " + (((DataView)myDataGrid.ItemsSource).Count - 1).ToString() + " Records";
+						if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + d.Datenbank + "  -  Tabelle: " + d.Tabelle + "  -  " + ((DataView)myDataGrid.ItemsSource).Count.ToString() + " Datensätze";
+						else Label_Datenbank.Content = "Database: " + d.Datenbank + "  -  Table: " + d.Tabelle + "  -  " + ((DataView)myDataGrid.ItemsSource).Count.ToString() + " Records";
 					}
 				}
 				catch(Exception ex)
@@ -1976,8 +1976,8 @@ namespace PersonalMailer
 					CB_Empfaenger.Items.Clear();
 					CB_Empfaenger.ItemsSource = liste2;
 					CB_Empfaenger.SelectedIndex = 0;
-					if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + conn.DataSource + "  -  Tabelle: " + ad.CB_Auswahl.SelectedValue.ToString() + "  -  " + (((DataView)myDataGrid.ItemsSource).Count - 1).ToString() + " Datensätze";
-					else Label_Datenbank.Content = "Database: " + conn.DataSource + "  -  Table: " + ad.CB_Auswahl.SelectedValue.ToString() + "  -  " + (((DataView)myDataGrid.ItemsSource).Count - 1).ToString() + " Records";
+					if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + conn.DataSource + "  -  Tabelle: " + ad.CB_Auswahl.SelectedValue.ToString() + "  -  " + ((DataView)myDataGrid.ItemsSource).Count.ToString() + " Datensätze";
+					else Label_Datenbank.Content = "Database: " + conn.DataSource + "  -  Table: " + ad.CB_Auswahl.SelectedValue.ToString() + "  -  " + ((DataView)myDataGrid.ItemsSource).Count.ToString() + " Records";
 				}
 				conn.Close();
 			}
