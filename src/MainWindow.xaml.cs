@@ -224,6 +224,8 @@ namespace PersonalMailer
 
 		private void Ribbon_Loaded(object sender, RoutedEventArgs e)
 		{
+			// The ribbon is loaded again each time its tab is shown; the handlers below are added once only.
+			ribbon.Loaded -= Ribbon_Loaded;
 			fontColorPicker.SetBinding(ColorPickerPalette.ColorProperty, new Binding()
 			{
 				Path = new PropertyPath("Selection.CharacterFormat.FontColor"),
