@@ -174,7 +174,7 @@ namespace Syncfusion.XlsIO
         {
             Name = name;
             int width = cells.Select(row => Array.FindLastIndex(row, cell => cell != "") + 1).DefaultIfEmpty(0).Max();
-            int height = cells.FindLastIndex(row => row.Take(width).Any(cell => cell != "")) + 1;
+            int height = cells.FindLastIndex(row => row.Any(cell => cell != "")) + 1;
             Rows = cells.Take(height).Select(row => Enumerable.Range(0, width).Select(i => i < row.Length ? row[i] : "").ToArray()).ToList();
         }
 
