@@ -848,6 +848,7 @@ namespace PersonalMailer
 							if (CB_Wichtigkeit.SelectedIndex == 0) msg.Importance = MessageImportance.High;
 							else if (CB_Wichtigkeit.SelectedIndex == 1) msg.Priority = MessagePriority.Normal;
 							else msg.Importance = MessageImportance.Low;
+							if (CB_Bestaetigung.IsChecked == true) msg.Headers.Add(HeaderId.DispositionNotificationTo, Konfigurationsdaten.AbsenderAdresse);
 							BodyBuilder builder = new BodyBuilder();
 							builder.HtmlBody = htmlText;
 							foreach (Bilddatei bilddatei in Bildliste)
