@@ -379,7 +379,7 @@ namespace PersonalMailer
 						this.richTextBoxAdv.Selection.CharacterFormat.FontSize += 1.0;
 						return;
 					}
-					this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.OrderBy((double d) => Math.Abs(d - this.richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(1);
+					this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.First((double d) => d > this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
 					return;
 				}
 				else
@@ -458,7 +458,7 @@ namespace PersonalMailer
 					this.richTextBoxAdv.Selection.CharacterFormat.FontSize -= 10.0;
 					return;
 				}
-				this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.OrderBy((double d) => Math.Abs(d - this.richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(0);
+				this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.Last((double d) => d < this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
 			}
 		}
 

@@ -215,9 +215,9 @@ namespace PersonalMailer
                     }
                     else
                     {
-                        // Picks the second-nearest preset, with ties kept in array order. Example:
-                        // 13 gives 12 then 14, so 14; 15 gives 14 then 16, so 16.
-                        this.richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.OrderBy(n => Math.Abs(n - this.richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(1);
+                        // Picks the next larger preset. Example: 13 and 13.5 become 14; 30 becomes
+                        // 36.
+                        this.richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.First(n => n > this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
                     }
                 }
                 else
@@ -259,10 +259,9 @@ namespace PersonalMailer
                 }
                 else
                 {
-                    // Picks the nearest preset, with ties kept in array order. Example: 13 is as
-                    // close to 12 as to 14 and becomes 12; 106 is not more than 10 above 96, so it
-                    // falls here and becomes 96.
-                    this.richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.OrderBy(n => Math.Abs(n - this.richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(0);
+                    // Picks the next smaller preset. Example: 13 and 13.5 become 12; 106 is not
+                    // more than 10 above 96, so it falls here and becomes 96.
+                    this.richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.Last(n => n < this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
                 }
             }
         }
