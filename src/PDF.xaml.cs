@@ -167,19 +167,35 @@ namespace PersonalMailer
 
         private void Vorschau_Click(object sender, RoutedEventArgs e)
         {
-            // Preview writes the same template file that Save uses, so previewing also replaces
-            // the stored template.
-            this.richTextBoxAdv.Save(this.MyLocalAppData + "\\PDF_Template.docx");
-            WordDocument doc = new WordDocument(this.MyLocalAppData + "\\PDF_Template.docx");
-            // Lets DocIO render charts as images during conversion.
-            doc.ChartToImageConverter = new ChartToImageConverter();
-            DocToPDFConverter converter = new DocToPDFConverter();
-            PdfDocument pdfDocument = converter.ConvertToPDF(doc);
-            pdfDocument.Save(this.MyLocalAppData + "\\Vorschau.pdf");
-            // Both documents are closed before the viewer is started, so the files are no longer
-            // held open here.
-            pdfDocument.Close(true);
-            doc.Close();
+            WordDocument doc = null;
+            PdfDocument pdfDocument = null;
+            try
+            {
+                // Preview writes the same template file that Save uses, so previewing also replaces
+                // the stored template.
+                this.richTextBoxAdv.Save(this.MyLocalAppData + "\\PDF_Template.docx");
+                doc = new WordDocument(this.MyLocalAppData + "\\PDF_Template.docx");
+                // Lets DocIO render charts as images during conversion.
+                doc.ChartToImageConverter = new ChartToImageConverter();
+                DocToPDFConverter converter = new DocToPDFConverter();
+                pdfDocument = converter.ConvertToPDF(doc);
+                pdfDocument.Save(this.MyLocalAppData + "\\Vorschau.pdf");
+            }
+            catch (Exception ex)
+            {
+                // A failed conversion, or a preview still open and locked in the viewer, is shown
+                // instead of starting the viewer.
+                if (LANG_DE) MessageBox.Show("Die Vorschau konnte nicht erstellt werden. " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                else MessageBox.Show("The preview could not be created. " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            finally
+            {
+                // Both documents are closed before the viewer is started, also after a failure, so
+                // the files are no longer held open here.
+                if (pdfDocument != null) pdfDocument.Close(true);
+                if (doc != null) doc.Close();
+            }
             // Passing a file path opens the PDF in the default viewer registered for .pdf.
             System.Diagnostics.Process.Start(this.MyLocalAppData + "\\Vorschau.pdf");
         }
