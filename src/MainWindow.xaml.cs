@@ -1654,13 +1654,15 @@ namespace PersonalMailer
 						{
 							try
 							{
-								OleDbConnection conn = new OleDbConnection("Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + d.Datenbank);
-								conn.Open();
-								OleDbCommand c = conn.CreateCommand();
-								c.CommandText = "SELECT * from [" + d.Tabelle.Replace("]", "]]") + "]";
-								c.CommandType = CommandType.Text;
-								OleDbDataAdapter adapter = new OleDbDataAdapter(c);
-								adapter.Fill(Tabelle);
+								using (OleDbConnection conn = new OleDbConnection("Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + d.Datenbank))
+								{
+									conn.Open();
+									OleDbCommand c = conn.CreateCommand();
+									c.CommandText = "SELECT * from [" + d.Tabelle.Replace("]", "]]") + "]";
+									c.CommandType = CommandType.Text;
+									OleDbDataAdapter adapter = new OleDbDataAdapter(c);
+									adapter.Fill(Tabelle);
+								}
 								myDataGrid.ItemsSource = new DataView(Tabelle);
 							}
 							catch (Exception ex)
@@ -1911,6 +1913,7 @@ namespace PersonalMailer
                 {
 					if (LANG_DE) MessageBox.Show("Tabellen der Datenbank können nicht geladen werden. Fehlermeldung: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
 					else MessageBox.Show("Tables of the database can not be loaded. Error message: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+					conn.Close();
 					return;
 				}
 				List<string> liste = new List<string>();
@@ -1941,6 +1944,7 @@ namespace PersonalMailer
                     {
 						if (LANG_DE) MessageBox.Show("Tabelle konnte nicht geladen werden: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
 						else MessageBox.Show("Could not load table: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+						conn.Close();
 						return;
 					}
 
