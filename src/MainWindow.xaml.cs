@@ -1857,8 +1857,8 @@ namespace PersonalMailer
 					CB_Empfaenger.Items.Clear();
 					CB_Empfaenger.ItemsSource = liste2;
 					CB_Empfaenger.SelectedIndex = 0;
-					if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + Path.GetFileName(openFileDialog.FileName) + "  -  Tabelle: " + workbook.ActiveSheet.Name + "  -  " + (workbook.ActiveSheet.Rows.Count() - 1).ToString() + " Datensätze";
-					else Label_Datenbank.Content = "Database: " + Path.GetFileName(openFileDialog.FileName) + "  -  Table: " + workbook.ActiveSheet.Name + "  -  " + (workbook.ActiveSheet.Rows.Count() - 1).ToString() + " Records";
+					if (LANG_DE) Label_Datenbank.Content = "Datenbank: " + Path.GetFileName(openFileDialog.FileName) + "  -  Tabelle: " + worksheet.Name + "  -  " + (worksheet.Rows.Count() - 1).ToString() + " Datensätze";
+					else Label_Datenbank.Content = "Database: " + Path.GetFileName(openFileDialog.FileName) + "  -  Table: " + worksheet.Name + "  -  " + (worksheet.Rows.Count() - 1).ToString() + " Records";
 				}
 				catch (Exception ex)
                 {
