@@ -298,9 +298,7 @@ namespace PersonalMailer
 		{
 			if (richTextBoxAdv != null)
 			{
-				HighlightColor? highlightColor = richTextBoxAdv.Selection.CharacterFormat.HighlightColor;
-				HighlightColor highlightColor2 = HighlightColor.NoColor;
-				if (!(highlightColor.GetValueOrDefault() == highlightColor2 && highlightColor != null))
+				if (richTextBoxAdv.Selection.CharacterFormat.HighlightColor != HighlightColor.NoColor)
 				{
 					richTextBoxAdv.Selection.CharacterFormat.HighlightColor = HighlightColor.NoColor;
 					return;
@@ -398,8 +396,7 @@ namespace PersonalMailer
 					this.richTextBoxAdv.ZoomFactor = 600.0;
 					return;
 				}
-				SfRichTextBoxAdv richTextBoxAdv = this.richTextBoxAdv;
-				richTextBoxAdv.ZoomFactor += 10.0;
+				this.richTextBoxAdv.ZoomFactor += 10.0;
 			}
 		}
 
@@ -412,8 +409,7 @@ namespace PersonalMailer
 					this.richTextBoxAdv.ZoomFactor = 10.0;
 					return;
 				}
-				SfRichTextBoxAdv richTextBoxAdv = this.richTextBoxAdv;
-				richTextBoxAdv.ZoomFactor -= 10.0;
+				this.richTextBoxAdv.ZoomFactor -= 10.0;
 			}
 		}
 
@@ -797,7 +793,7 @@ namespace PersonalMailer
 					for (int j = 0; j < Tabelle.Columns.Count; j++)
 					{
 						DoEvents();
-						string suchen = "[" + Tabelle.Columns[j].ColumnName.ToString() + "]";
+						string suchen = "[" + Tabelle.Columns[j].ColumnName + "]";
 						string suchen2 = suchen.Replace("ß", "&szlig;");
 						suchen2 = suchen2.Replace("ö", "&ouml;");
 						suchen2 = suchen2.Replace("ä", "&auml;");

@@ -470,12 +470,10 @@ namespace PersonalMailer
             // the text falls back to opaque red.
             if (this.fontColorPicker != null && this.richTextBoxAdv != null && (this.fontColorPicker.RecentlyUsedCollection.Count > 0 && this.fontColorPicker.RecentlyUsedCollection[0].Color is System.Windows.Media.SolidColorBrush))
             {
-                CharacterFormat characterFormat = this.richTextBoxAdv.Selection.CharacterFormat;
-                System.Windows.Media.Color? nullable = (this.fontColorPicker.RecentlyUsedCollection[0].Color as System.Windows.Media.SolidColorBrush).Color;
-                characterFormat.FontColor = nullable.HasValue ? new System.Windows.Media.Color?(nullable.GetValueOrDefault()) : new System.Windows.Media.Color?();
+                this.richTextBoxAdv.Selection.CharacterFormat.FontColor = (this.fontColorPicker.RecentlyUsedCollection[0].Color as System.Windows.Media.SolidColorBrush).Color;
             }
             else
-                this.richTextBoxAdv.Selection.CharacterFormat.FontColor = new System.Windows.Media.Color?(System.Windows.Media.Color.FromArgb(byte.MaxValue, byte.MaxValue, (byte)0, (byte)0));
+                this.richTextBoxAdv.Selection.CharacterFormat.FontColor = System.Windows.Media.Colors.Red;
         }
 
         /// <summary>
@@ -487,17 +485,15 @@ namespace PersonalMailer
         {
             if (this.richTextBoxAdv != null)
             {
-                HighlightColor? highlightColor = this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor;
-                HighlightColor highlightColor1 = HighlightColor.NoColor;
                 // Any highlight other than exactly NoColor is cleared, including a null value from
                 // a mixed selection. Only text with no highlight gets yellow.
-                if (!(highlightColor.GetValueOrDefault() == highlightColor1 & highlightColor.HasValue))
+                if (this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor != HighlightColor.NoColor)
                 {
-                    this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor = new HighlightColor?(HighlightColor.NoColor);
+                    this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor = HighlightColor.NoColor;
                     return;
                 }
             }
-            this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor = new HighlightColor?(HighlightColor.Yellow);
+            this.richTextBoxAdv.Selection.CharacterFormat.HighlightColor = HighlightColor.Yellow;
         }
 
         /// <summary>
