@@ -360,7 +360,7 @@ namespace PersonalMailer
 				72,
 				96
 				};
-				if (this.richTextBoxAdv.Selection.CharacterFormat.FontSize >= source.Last<double>())
+				if (this.richTextBoxAdv.Selection.CharacterFormat.FontSize >= source.Last())
 				{
 					this.richTextBoxAdv.Selection.CharacterFormat.FontSize += 10.0;
 					return;
@@ -377,7 +377,7 @@ namespace PersonalMailer
 						this.richTextBoxAdv.Selection.CharacterFormat.FontSize += 1.0;
 						return;
 					}
-					this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.First((double d) => d > this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
+					this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.First(d => d > this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
 					return;
 				}
 				else
@@ -449,12 +449,12 @@ namespace PersonalMailer
 					this.richTextBoxAdv.Selection.CharacterFormat.FontSize -= 1.0;
 					return;
 				}
-				if (this.richTextBoxAdv.Selection.CharacterFormat.FontSize - 10.0 > source.Last<double>())
+				if (this.richTextBoxAdv.Selection.CharacterFormat.FontSize - 10.0 > source.Last())
 				{
 					this.richTextBoxAdv.Selection.CharacterFormat.FontSize -= 10.0;
 					return;
 				}
-				this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.Last((double d) => d < this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
+				this.richTextBoxAdv.Selection.CharacterFormat.FontSize = source.Last(d => d < this.richTextBoxAdv.Selection.CharacterFormat.FontSize);
 			}
 		}
 
@@ -485,105 +485,105 @@ namespace PersonalMailer
 			ListViewModel listViewModel = new ListViewModel(this.richTextBoxAdv);
 			this.noBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "NoList"
 			});
 			this.noBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.arrowBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Arrow"
 			});
 			this.arrowBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.dotBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Dot"
 			});
 			this.dotBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.flowerBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Flower"
 			});
 			this.flowerBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.circleBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Circle"
 			});
 			this.circleBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.squareBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Square"
 			});
 			this.squareBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.tickBulletButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Bullet_Tick"
 			});
 			this.tickBulletButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.noNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "NoList"
 			});
 			this.noNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.numberDotNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_Number_Dot"
 			});
 			this.numberDotNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.numberBraceNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_Number_Brace"
 			});
 			this.numberBraceNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.lowLetterDotNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_LowLetter_Dot"
 			});
 			this.lowLetterDotNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.lowLetterBraceNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_LowLetter_Brace"
 			});
 			this.lowLetterBraceNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.upLetterNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_UpLetter"
 			});
 			this.upLetterNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.upRomanNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_UpRoman"
 			});
 			this.upRomanNumberingButton.Click += new RoutedEventHandler(this.DropDownItem_Click);
 			this.lowRomanNumberingButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_Numbering_LowRoman"
 			});
@@ -591,7 +591,7 @@ namespace PersonalMailer
 			this.noListButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
 				Source = listViewModel,
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "NoList"
 			});
@@ -599,7 +599,7 @@ namespace PersonalMailer
 			this.bulletedListButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
 				Source = listViewModel,
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_List_Bullet"
 			});
@@ -607,7 +607,7 @@ namespace PersonalMailer
 			this.normalListButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
 				Source = listViewModel,
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_List_Normal"
 			});
@@ -615,7 +615,7 @@ namespace PersonalMailer
 			this.multilevelListButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 			{
 				Source = listViewModel,
-				Path = new PropertyPath("ListName", Array.Empty<object>()),
+				Path = new PropertyPath("ListName"),
 				Converter = new ListToggleConverter(),
 				ConverterParameter = "_List_Multilevel"
 			});

@@ -325,7 +325,7 @@ namespace PersonalMailer
             // selection update the picker.
             this.fontColorPicker.SetBinding(ColorPickerPalette.ColorProperty, new Binding
             {
-                Path = new PropertyPath("Selection.CharacterFormat.FontColor", new object[0]),
+                Path = new PropertyPath("Selection.CharacterFormat.FontColor"),
                 Mode = BindingMode.TwoWay,
                 Converter = new FontColorConverter()
             });
@@ -349,7 +349,7 @@ namespace PersonalMailer
             if (this.fontFamilyComboBox != null)
                 this.fontFamilyComboBox.ItemsSource = this.GetFontFamilySource();
             if (this.fontSizeComboBox != null)
-                this.fontSizeComboBox.ItemsSource = new double[16]
+                this.fontSizeComboBox.ItemsSource = new double[]
                 {
                     8.0,
                     9.0,
@@ -450,8 +450,8 @@ namespace PersonalMailer
         {
             // Walks up the logical parents until it reaches a DropDownButton or SplitButton. Such
             // an ancestor must exist, or Parent becomes null and the cast fails.
-            for (; !(obj is DropDownButton) && !(obj is SplitButton); obj = (obj as FrameworkElement).Parent)
-                ;
+            while (!(obj is DropDownButton) && !(obj is SplitButton))
+                obj = (obj as FrameworkElement).Parent;
             // A SplitButton only ends the walk. The dropdown is closed only when the element found
             // is a DropDownButton.
             if (!(obj is DropDownButton))
