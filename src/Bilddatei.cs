@@ -6,6 +6,6 @@ namespace PersonalMailer
     public class Bilddatei
     {
         public string Dateiname = "";
-        public string CLSID = "";
+        public string ContentId = "";
     }
 }

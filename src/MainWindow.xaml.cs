@@ -214,10 +214,10 @@ namespace PersonalMailer
                 {
 					Bilddatei b = new Bilddatei();
 					b.Dateiname = args.Source.ToString();
-					string clsid = "image00" + (Bildliste.Count + 1).ToString() + Path.GetExtension(args.Source.ToString()) + "@0013" + (Bildliste.Count + 1).ToString(); 
-					b.CLSID = clsid;
+					string contentId = "image00" + (Bildliste.Count + 1).ToString() + Path.GetExtension(args.Source.ToString()) + "@0013" + (Bildliste.Count + 1).ToString(); 
+					b.ContentId = contentId;
 					Bildliste.Add(b);
-					args.Source = "cid:" + clsid;
+					args.Source = "cid:" + contentId;
 				}
 			}
 		}
@@ -673,7 +673,7 @@ namespace PersonalMailer
 			else tbLog.Inlines.Add("Connect to the mail server\n");
 			MyScrollViewer.ScrollToBottom();
 
-			SmtpClient smptclient = new SmtpClient();
+			SmtpClient smtpClient = new SmtpClient();
 			SecureSocketOptions SSLOptionen;
 			if (Konfigurationsdaten.SSLMode == 1) SSLOptionen = SecureSocketOptions.Auto;
 			else if (Konfigurationsdaten.SSLMode == 2) SSLOptionen = SecureSocketOptions.StartTls;
@@ -687,12 +687,12 @@ namespace PersonalMailer
 			Report += "<p><b>Betreff:</b> "+ TB_Betreff.Text+"</p>\n";
 			try
 			{
-				smptclient.Connect(Konfigurationsdaten.SMTPServer, Konfigurationsdaten.SMTPPort, SSLOptionen);
+				smtpClient.Connect(Konfigurationsdaten.SMTPServer, Konfigurationsdaten.SMTPPort, SSLOptionen);
 				if (!string.IsNullOrEmpty(Konfigurationsdaten.SMTPUser) && !string.IsNullOrEmpty(Konfigurationsdaten.SMTPPass))
 				{
-					smptclient.Authenticate(Konfigurationsdaten.SMTPUser, Konfigurationsdaten.SMTPPass);
+					smtpClient.Authenticate(Konfigurationsdaten.SMTPUser, Konfigurationsdaten.SMTPPass);
 				}
-				if (smptclient.IsSecure) tbLog.Inlines.Add(new Run("Sichere Verbindung hergestellt\n"));
+				if (smtpClient.IsSecure) tbLog.Inlines.Add(new Run("Sichere Verbindung hergestellt\n"));
 			}
 			catch (Exception er)
 			{
@@ -716,7 +716,7 @@ namespace PersonalMailer
 			{
 				if (ABBRUCH) break;
 
-				if (!smptclient.IsConnected)
+				if (!smtpClient.IsConnected)
 				{
 					if (LANG_DE)
 					{
@@ -755,17 +755,17 @@ namespace PersonalMailer
 					if (Konfigurationsdaten.DelayAfter > 0 && Konfigurationsdaten.Delay>0 && PauseCounter > Konfigurationsdaten.DelayAfter)
 					{
 						PauseCounter = 0;
-						smptclient.Disconnect(true);
+						smtpClient.Disconnect(true);
 						if (LANG_DE) tbLog.Inlines.Add(new Run("Versandpause " + Konfigurationsdaten.Delay.ToString() + " Sekunden\n"));
 						else tbLog.Inlines.Add(new Run("Transmission interruption " + Konfigurationsdaten.Delay.ToString() + " seconds\n"));
 						MyScrollViewer.ScrollToBottom();
 						await Task.Delay(Konfigurationsdaten.Delay * 1000);
 						try
 						{
-							smptclient.Connect(Konfigurationsdaten.SMTPServer, Konfigurationsdaten.SMTPPort, SSLOptionen);
+							smtpClient.Connect(Konfigurationsdaten.SMTPServer, Konfigurationsdaten.SMTPPort, SSLOptionen);
 							if (!string.IsNullOrEmpty(Konfigurationsdaten.SMTPUser) && !string.IsNullOrEmpty(Konfigurationsdaten.SMTPPass))
 							{
-								smptclient.Authenticate(Konfigurationsdaten.SMTPUser, Konfigurationsdaten.SMTPPass);
+								smtpClient.Authenticate(Konfigurationsdaten.SMTPUser, Konfigurationsdaten.SMTPPass);
 							}
 						}
 						catch (Exception er)
@@ -849,24 +849,24 @@ namespace PersonalMailer
 							builder.HtmlBody = htmlText;
 							foreach (Bilddatei bilddatei in Bildliste)
 							{
-								string clsid = bilddatei.CLSID;
+								string contentId = bilddatei.ContentId;
 								string source = bilddatei.Dateiname;
 								if (File.Exists(source))
 								{
 									var inline1 = builder.LinkedResources.Add(source);
-									inline1.ContentId = clsid;
+									inline1.ContentId = contentId;
 								}
 								else
 								{
 									if (LANG_DE)
 									{
 										tbLog.Inlines.Add(new Bold(new Run("FEHLER: Die Bilddatei zu einem eingefügten Bild existiert nicht (" + source + ")\n")));
-										tbLog.Inlines.Add(new Run("Die Verarbeitung wird abgebrochen\n" + clsid));
+										tbLog.Inlines.Add(new Run("Die Verarbeitung wird abgebrochen\n" + contentId));
 									}
 									else
 									{
 										tbLog.Inlines.Add(new Bold(new Run("Error: Image not found (" + source + ")\n")));
-										tbLog.Inlines.Add(new Run("Processing is aborted\n" + clsid));
+										tbLog.Inlines.Add(new Run("Processing is aborted\n" + contentId));
 									}
 									MyScrollViewer.ScrollToBottom();
 									ABBRUCH = true;
@@ -934,7 +934,7 @@ namespace PersonalMailer
 								if (LANG_DE) tbLog.Inlines.Add(new Run("Sende an: " + Emailadresse + " \n"));
 								else tbLog.Inlines.Add(new Run("Send to: " + Emailadresse + " \n"));
 								MyScrollViewer.ScrollToBottom();
-								await smptclient.SendAsync(msg);
+								await smtpClient.SendAsync(msg);
 								Report += "<tr><td class=\"textbold\">" + Aktuell.ToString() + "</td><td class=\"textcenter\">" + Emailadresse + "</td><td class=\"textcenter\">OK</td></tr>\n";
 							}
 							catch (Exception er)
@@ -976,7 +976,7 @@ namespace PersonalMailer
 				}
 
 			}
-			smptclient.Disconnect(true);
+			smtpClient.Disconnect(true);
 
 			if (LANG_DE) tbStatus.Text = Aktuell.ToString() + " von " + Ges.ToString() + " Nachrichten gesendet. " + Fehler.ToString() + " Nachrichten mit Fehlern";
 			else tbStatus.Text = Aktuell.ToString() + " / " + Ges.ToString() + " Messages sent. " + Fehler.ToString() + " Errors";
