@@ -11,17 +11,17 @@ namespace PersonalMailer
         public Dateianhang(List<string> Liste_Auswahl)
         {
             InitializeComponent();
-            foreach (string temp in Liste_Auswahl)
+            foreach (string spaltenName in Liste_Auswahl)
             {
                 MenuItem mItem1 = new MenuItem();
                 // Each entry is wrapped in square brackets, so "Name" becomes "[Name]".
-                mItem1.Header = "[" + temp + "]";
-                mItem1.Click += mItem1_Click;
+                mItem1.Header = "[" + spaltenName + "]";
+                mItem1.Click += CM_Textfeld_FieldClick;
                 CM_Textfeld.Items.Add(mItem1);
             }
         }
 
-        void mItem1_Click(object sender, RoutedEventArgs e)
+        void CM_Textfeld_FieldClick(object sender, RoutedEventArgs e)
         {
             MenuItem mItem1 = sender as MenuItem;
             // Replaces the current selection, or inserts at the caret, with the bracketed

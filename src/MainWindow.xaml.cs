@@ -1314,11 +1314,11 @@ namespace PersonalMailer
 					string spaltenName = c.ColumnName;
 					MenuItem mItem1 = new MenuItem();
 					mItem1.Header = "[" + spaltenName + "]";
-					mItem1.Click += mItem1_Click;
+					mItem1.Click += MyContextMenu_FieldClick;
 					myContextMenu.Items.Add(mItem1);
 					MenuItem mItem2 = new MenuItem();
 					mItem2.Header = "[" + spaltenName + "]";
-					mItem2.Click += mItem2_Click;
+					mItem2.Click += CM_Betreff_FieldClick;
 					CM_Betreff.Items.Add(mItem2);
 					liste.Add("[" + spaltenName + "]");
 				}
@@ -1565,7 +1565,7 @@ namespace PersonalMailer
 			}
 		}
 
-		private void mItem1_Click(object sender, RoutedEventArgs e)
+		private void MyContextMenu_FieldClick(object sender, RoutedEventArgs e)
 		{
 			MenuItem m = sender as MenuItem;
 			richTextBoxAdv.Selection.InsertText(m.Header.ToString());
@@ -1580,7 +1580,7 @@ namespace PersonalMailer
 			}
 		}
 
-		private void mItem2_Click(object sender, RoutedEventArgs e)
+		private void CM_Betreff_FieldClick(object sender, RoutedEventArgs e)
 		{
 			MenuItem m = sender as MenuItem;
 			TB_Betreff.SelectedText = m.Header.ToString();
@@ -1690,11 +1690,11 @@ namespace PersonalMailer
 							string spaltenName = c.ColumnName;
 							MenuItem mItem1 = new MenuItem();
 							mItem1.Header = "[" + spaltenName + "]";
-							mItem1.Click += mItem1_Click;
+							mItem1.Click += MyContextMenu_FieldClick;
 							myContextMenu.Items.Add(mItem1);
 							MenuItem mItem2 = new MenuItem();
 							mItem2.Header = "[" + spaltenName + "]";
-							mItem2.Click += mItem2_Click;
+							mItem2.Click += CM_Betreff_FieldClick;
 							CM_Betreff.Items.Add(mItem2);
 							liste.Add("[" + spaltenName + "]");
 							if ("[" + spaltenName + "]" == d.EmailFeld) SpaltenIndex = Spaltenmerker + 1;
@@ -1841,11 +1841,11 @@ namespace PersonalMailer
 						string spaltenName = c.ColumnName;
 						MenuItem mItem1 = new MenuItem();
 						mItem1.Header = "[" + spaltenName + "]";
-						mItem1.Click += mItem1_Click;
+						mItem1.Click += MyContextMenu_FieldClick;
 						myContextMenu.Items.Add(mItem1);
 						MenuItem mItem2 = new MenuItem();
 						mItem2.Header = "[" + spaltenName + "]";
-						mItem2.Click += mItem2_Click;
+						mItem2.Click += CM_Betreff_FieldClick;
 						CM_Betreff.Items.Add(mItem2);
 						liste2.Add("[" + spaltenName + "]");
 					}
@@ -1967,11 +1967,11 @@ namespace PersonalMailer
 						string spaltenName = c2.ColumnName;
 						MenuItem mItem1 = new MenuItem();
 						mItem1.Header = "[" + spaltenName + "]";
-						mItem1.Click += mItem1_Click;
+						mItem1.Click += MyContextMenu_FieldClick;
 						myContextMenu.Items.Add(mItem1);
 						MenuItem mItem2 = new MenuItem();
 						mItem2.Header = "[" + spaltenName + "]";
-						mItem2.Click += mItem2_Click;
+						mItem2.Click += CM_Betreff_FieldClick;
 						CM_Betreff.Items.Add(mItem2);
 						liste2.Add("[" + spaltenName + "]");
 					}
@@ -2016,7 +2016,7 @@ namespace PersonalMailer
 				string spaltenName = c.ColumnName;
 				MenuItem mItem1 = new MenuItem();
 				mItem1.Header = "[" + spaltenName + "]";
-				mItem1.Click += dlg.mItem3_Click;
+				mItem1.Click += dlg.MyContextMenu_FieldClick;
 				dlg.myContextMenu.Items.Add(mItem1);
 			}
 			if (SHARE && File.Exists("Demo.docx")) dlg.richTextBoxAdv.Load("Demo.docx");

@@ -127,11 +127,11 @@ namespace PersonalMailer
         /// </summary>
         /// <param name="sender">Defines sender object.</param>
         /// <param name="e">RoutedEventArgs</param>
-        public void mItem3_Click(object sender, RoutedEventArgs e)
+        public void MyContextMenu_FieldClick(object sender, RoutedEventArgs e)
         {
             // The sender must be a MenuItem with a non-null Header.
-            MenuItem value = sender as MenuItem;
-            this.richTextBoxAdv.Selection.InsertText(value.Header.ToString());
+            MenuItem menuItem = sender as MenuItem;
+            this.richTextBoxAdv.Selection.InsertText(menuItem.Header.ToString());
         }
 
         private void Ribbon_ContextMenuOpening(object sender, ContextMenuEventArgs e)
